@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Net;
 using ValleLio.Properties;
 using Microsoft.Web.Services3;
-using Microsoft.Web.Services3.Security.Tokens;
 
 namespace ValleLio
 {

@@ -8,6 +8,33 @@ namespace ValleLio
 {
     class Utility
     {
+        /// <summary>
+        /// Kind of folder a file list is built from: 0 is the usage log folder, where timestamp
+        /// files carry the server's own name. The spool (1) adds a time prefix to the names.
+        /// </summary>
+        public enum FILEDIRECTION
+        {
+            USAGEARCHIVELOG = 0
+        }
+
+        /// <summary>
+        /// Type of a transmitted file, the same numbers as the web service's file types
+        /// </summary>
+        public enum FILETYPE
+        {
+            FILETYPEUSAGE = 0,
+            FILETYPEMAPPING = 1,
+            FILETYPEDATA = 2
+        }
+
+        /// <summary>
+        /// Compression and encryption format of a transmitted file (CompessAndEncryption(1))
+        /// </summary>
+        public enum ALGOID
+        {
+            AES256 = 1
+        }
+
         private ConfigurationSettings _Config;
         private ErrorHandler _ErrorHandler;
 
