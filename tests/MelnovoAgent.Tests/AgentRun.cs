@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -33,8 +35,7 @@ namespace MelnovoAgent.Tests
             Spool = Path.Combine(LogDir, "LogAgentSpool");
             Directory.CreateDirectory(AgentDir);
             Directory.CreateDirectory(LogDir);
-            string built = typeof(AgentRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "AgentDir").Value;
-            foreach (string file in Directory.GetFiles(built))
+            foreach (string file in Directory.GetFiles(Built("AgentDir")))
             {
                 File.Copy(file, Path.Combine(AgentDir, Path.GetFileName(file)));
             }
@@ -95,6 +96,46 @@ namespace MelnovoAgent.Tests
         public string[] SpoolFiles()
         {
             return Directory.Exists(Spool) ? Directory.GetFiles(Spool).Select(Path.GetFileName).ToArray() : new string[0];
+        }
+
+        /// <summary>A loopback port that nothing listens on now.</summary>
+        public static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>Starts a stand-in server and waits until it takes connections on the port.</summary>
+        public static Process StartServer(string program, string arguments, int port)
+        {
+            Process server = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false });
+            for (int wait = 0; wait < 600; wait++)
+            {
+                try
+                {
+                    using (new TcpClient("127.0.0.1", port))
+                    {
+                        return server;
+                    }
+                }
+                catch (SocketException)
+                {
+                    if (server.HasExited)
+                    {
+                        break;
+                    }
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
+            throw new InvalidOperationException("The server did not start: " + program + " " + arguments);
+        }
+
+        public static string Built(string key)
+        {
+            return typeof(AgentRun).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == key).Value;
         }
 
         /// <summary>Runs the agent with an empty standard input and returns what it printed.</summary>
