@@ -234,7 +234,7 @@ namespace ValleLio
                 bool scanFile = true;
 
                 long mailAttachmentThrsldSz = _Config.getMailAttachmentSizeInBytes();
-                if (fileInfo.Length > mailAttachmentThrsldSz)
+                if (fileInfo.Length <= mailAttachmentThrsldSz)
                 {
                     scanFile = false;
                 }
