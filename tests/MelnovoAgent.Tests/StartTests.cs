@@ -75,17 +75,28 @@ namespace MelnovoAgent.Tests
         }
 
         [Theory]
-        [InlineData("CustomerCode", "ACME:42", "CustomerCode cannot contain the following characters")]
-        [InlineData("CustomerCode", "ACME 42", "CustomerCode cannot contain the following characters")]
-        [InlineData("CustomerCode", "A123456789012345678901234567890123", "CustomerCode cannot contain more than 32 characters.")]
-        [InlineData("CustomerCode", "", "CustomerCode missing.")]
-        [InlineData("LocationCode", "-1", "Invalid LocationCode.")]
-        [InlineData("LocationCode", "12a", "Invalid LocationCode.")]
-        public void CustomerInformationIsChecked(string key, string value, string error)
+        [InlineData("0", "CustomerCode", "ACME:42", "CustomerCode cannot contain the following characters")]
+        [InlineData("0", "CustomerCode", "ACME 42", "CustomerCode cannot contain the following characters")]
+        [InlineData("0", "CustomerCode", "A123456789012345678901234567890123", "CustomerCode cannot contain more than 32 characters.")]
+        [InlineData("0", "CustomerCode", "", "CustomerCode missing.")]
+        [InlineData("0", "LocationCode", "-1", "Invalid LocationCode.")]
+        [InlineData("0", "LocationCode", "12a", "Invalid LocationCode.")]
+        [InlineData("0", "TimeOutInterval", "5", "Web service TimeOutInterval is invalid.")]
+        [InlineData("0", "TimeOutInterval", "ten", "Web service TimeOutInterval is invalid.")]
+        [InlineData("0", "MaxChunkSize", "26214401", "Web service MaxChunkSize is invalid.")]
+        [InlineData("0", "ServiceURL", "", "ServiceURL missing.")]
+        [InlineData("1", "MailTo", "logs.example.com", "Invalid MailTo. Specify correct value.")]
+        [InlineData("1", "MailCC", "audit@", "Invalid MailCC. Specify correct value.")]
+        [InlineData("1", "MailFrom", "agent", "Invalid MailFrom. Specify correct value.")]
+        [InlineData("1", "SMTPServerPort", "70000", "SMTPServerPort invalid.")]
+        [InlineData("1", "MailSSL", "yes", "MailSSL missing.")]
+        [InlineData("3", "AllowMapFileTransmission", "true", "UsageTransferMode cannot be blank. Specify 0, 1 or 2.")]
+        [InlineData("2", "AllowMapFileTransmission", "yes", "Invalid AllowMapFileTransmission.")]
+        public void SettingsAreChecked(string mode, string key, string value, string error)
         {
             using (AgentRun agent = new AgentRun())
             {
-                agent.Set(key, value);
+                agent.Set("UsageTransferMode", mode).Set(key, value);
                 string output = agent.Run("-C");
                 Assert.Contains(error, output);
                 Assert.DoesNotContain("Configuration settings read successfully.", output);

@@ -103,22 +103,5 @@ namespace MelnovoAgent.Tests
                 Assert.Single(agent.SpoolFiles(), name => name.EndsWith(".log") && !name.StartsWith("enc"));
             }
         }
-
-        [Theory]
-        [InlineData("TimeOutInterval", "5", "Web service TimeOutInterval is invalid.")]
-        [InlineData("TimeOutInterval", "ten", "Web service TimeOutInterval is invalid.")]
-        [InlineData("MaxChunkSize", "26214401", "Web service MaxChunkSize is invalid.")]
-        [InlineData("ServiceURL", "", "ServiceURL missing.")]
-        public void WebSettingsAreChecked(string key, string value, string error)
-        {
-            using (AgentRun agent = Agent("WSSETTINGS"))
-            {
-                agent.Set(key, value);
-                agent.UsageLog("usage.log", 2);
-                string output = agent.Run();
-                Assert.Contains(error, output);
-                Assert.DoesNotContain("Spooling files...", output);
-            }
-        }
     }
 }
