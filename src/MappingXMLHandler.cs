@@ -293,10 +293,7 @@ namespace ValleLio
                                 reader = null;
                             }
 
-
-                            File.Delete(filePath);
-                            _ErrorHandler.traceInfoLog(buildMessage(fileName, numOfFiles));
-                            return 0;
+                            break;
                         }
 
                         XmlDocument doc = new XmlDocument();
@@ -363,9 +360,7 @@ namespace ValleLio
                                 reader.Close();
                             }
 
-                            _ErrorHandler.traceInfoLog(buildMessage(fileName, numOfFiles));
-                            File.Delete(filePath);
-                            return 0;
+                            break;
                         }
 
                         string outputPath = null;

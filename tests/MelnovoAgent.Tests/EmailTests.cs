@@ -107,7 +107,8 @@ namespace MelnovoAgent.Tests
             {
                 agent.UsageLog("usage.log", 2);
                 agent.TimestampFile(1765600000, 12345);
-                long mapSize = new FileInfo(agent.MapFile("map1.xml", 200)).Length;
+                long mapSize = new FileInfo(agent.MapFile("map1.xml", 198)).Length;
+                agent.MapFile("map2.xml", 197);
 
                 string output = agent.Run();
 
@@ -119,8 +120,9 @@ namespace MelnovoAgent.Tests
                 Assert.Single(names, name => Regex.IsMatch(name, @"___\d{14}_usage_\d{14}\.log$"));
                 Assert.Single(names, name => name.EndsWith("_RMSServerTimeStamp_1765600000_12345"));
                 string[] parts = mails.Where(mail => Field(mail, "FileType") == "1").Select(FileName).ToArray();
-                Assert.True(parts.Length >= (mapSize + 5119) / 5120);
-                Assert.All(parts, name => Assert.Matches(@"___\d+\.\d{14}_map1\.xml$", name));
+                Assert.True(parts.Count(name => name.EndsWith("_map1.xml")) >= (mapSize + 5119) / 5120);
+                Assert.Contains(parts, name => name.EndsWith("_map2.xml"));
+                Assert.All(parts, name => Assert.Matches(@"___\d+\.\d{14}_map[12]\.xml$", name));
                 Assert.Equal(parts.Length + 2, mails.Length);
                 Assert.DoesNotContain("Failed", output);
                 Assert.Empty(agent.SpoolFiles());
