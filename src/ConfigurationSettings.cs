@@ -254,7 +254,8 @@ namespace ValleLio
 
                 _ErrorHandler.traceDebugLog("LSERVOPTS_MELNOVO = " + LSERVOPTS_MELNOVO);
                 string logFileSizeSwitch = "";
-                string[] switches = LSERVOPTS_MELNOVO.Split('-');
+                // A switch starts at a '-' outside quotes, so a quoted path may hold '-'.
+                string[] switches = Regex.Split(LSERVOPTS_MELNOVO, "-(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
                 bool switchSet1 = false, switchSet2 = false;
                 for (int i = 0; i < switches.Length; i++)
                 {

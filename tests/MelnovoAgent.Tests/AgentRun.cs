@@ -28,10 +28,10 @@ namespace MelnovoAgent.Tests
 
         public AgentRun()
         {
-            // The agent splits LSERVOPTS_MELNOVO on '-', so the folder name holds none.
             Root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             AgentDir = Path.Combine(Root, "agent");
-            LogDir = Path.Combine(Root, "logs");
+            // The name holds '-', which the quoted usage log path in LSERVOPTS_MELNOVO keeps.
+            LogDir = Path.Combine(Root, "usage-logs");
             Spool = Path.Combine(LogDir, "LogAgentSpool");
             Directory.CreateDirectory(AgentDir);
             Directory.CreateDirectory(LogDir);
