@@ -125,7 +125,7 @@ namespace ValleLio
 
         public void traceExceptionLog(Exception e)
         {
-            traceDebugLog("Exception: " + e.Message);
+            traceErrorLog("Exception: " + e.Message);
             traceDebugLog(e.StackTrace);
         }
     }

@@ -21,6 +21,7 @@ namespace MelnovoAgent.Tests
                 agent.MapFile("usage.xml", 2);
                 string goodTimestamp = agent.TimestampFile(1765600000, 12345);
                 string badTimestamp = agent.TimestampFile(1765600100, 54321, goodHash: false);
+                agent.Log("broken.xml", "<map");
 
                 string output = agent.Run();
 
@@ -38,6 +39,7 @@ namespace MelnovoAgent.Tests
                 Assert.Equal(3, File.ReadAllLines(Path.Combine(agent.Spool, rotated)).Length);
                 Assert.Equal(spooled.OrderBy(n => n), Directory.GetFiles(handler).Select(Path.GetFileName).OrderBy(n => n));
                 Assert.Contains("Spooling files...", output);
+                Assert.Contains("Exception: ", output);
                 Assert.DoesNotContain("Failed", output);
             }
         }
