@@ -105,7 +105,7 @@ namespace ValleLio
             //read the contents of the file
             try
             {
-                using (System.IO.FileStream fs1 = new System.IO.FileStream(filePath, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs1 = new System.IO.FileStream(filePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                                                         // read file contents
                 {
                     rawFileContents = new byte[fs1.Length];
