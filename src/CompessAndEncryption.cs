@@ -74,8 +74,10 @@ namespace ValleLio
             outKey = new byte[keyLength];       
             try
             { 
-                RNGCryptoServiceProvider rnd = new RNGCryptoServiceProvider();
-                rnd.GetBytes(outKey);
+                using (RNGCryptoServiceProvider rnd = new RNGCryptoServiceProvider())
+                {
+                    rnd.GetBytes(outKey);
+                }
             }
             catch (Exception ex)
             {

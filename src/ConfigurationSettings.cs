@@ -648,7 +648,7 @@ namespace ValleLio
                 {
                     _MaxChunkSizeInInt = System.Convert.ToInt32(_MaxChunkSize.ToString().Trim(), 10);
                     // 26214400 = 25 * 1024 * 1024 bytes is the upper limit checked here.
-                    if (_MaxChunkSizeInInt > 26214400)
+                    if (_MaxChunkSizeInInt > 26214400 || _MaxChunkSizeInInt < 0)
                     {
                         _ErrorHandler.traceErrorLog("Web service MaxChunkSize is invalid. Specify a value between 0 to 51200.");
                         _ErrorHandler.traceDebugLog("Exiting readConfigurationSettings() - FAIL");

@@ -230,6 +230,7 @@ namespace ValleLio
             {
                 msg = "E-mail initialization failed.Exception: " + e.Message;
                 _ErrorHandler.traceExceptionLog(e);
+                emailmessage.Dispose();
                 _ErrorHandler.traceDebugLog("Exiting sendSingleFileViaEmail() - FAIL");
                 return -1;
             }

@@ -29,12 +29,13 @@ namespace ValleLio
                     return false;
                 }
 
-                XmlTextReader xmlReader = new XmlTextReader(filePath);
-                xmlReader.WhitespaceHandling = WhitespaceHandling.None;
-                xmlReader.XmlResolver = null;
                 XmlDocument mapFile = new XmlDocument();
-                mapFile.Load(xmlReader);
-                xmlReader.Close();
+                using (XmlTextReader xmlReader = new XmlTextReader(filePath))
+                {
+                    xmlReader.WhitespaceHandling = WhitespaceHandling.None;
+                    xmlReader.XmlResolver = null;
+                    mapFile.Load(xmlReader);
+                }
 
                 XmlNodeList mapList = mapFile.GetElementsByTagName("map");
                 string val = mapList[0].Attributes["Product"].Value;                

@@ -27,6 +27,10 @@ namespace ValleLio
                 msg = e.Message;
                 return null;
             }
+            finally
+            {
+                sha1.Dispose();
+            }
         }
     }
 }

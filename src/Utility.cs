@@ -247,7 +247,7 @@ namespace ValleLio
             msg = "";
             try
             {
-                byte[] toEncodeAsBytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
+                byte[] toEncodeAsBytes = System.Text.Encoding.UTF8.GetBytes(toEncode);
                 string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
                 return returnValue;
             }
