@@ -59,7 +59,7 @@ namespace ValleLio
         private void writeTraceMsg(int traceType, string msg)
         {
             bool isTraceOn, isRunningInVerbose;
-            bool skipEntry = false;
+            bool writeEntry = false;
 
             StackFrame frame = new StackFrame(2, true);
 
@@ -70,14 +70,14 @@ namespace ValleLio
             if (traceType == TraceDebug)
             {
                 if (isTraceOn == true)
-                    skipEntry = true;
+                    writeEntry = true;
             }
             else
             {
-                skipEntry = true;
+                writeEntry = true;
             }
 
-            if (skipEntry == true)
+            if (writeEntry == true)
             {
                 if (traceType == TraceDebug)
                 {
