@@ -153,14 +153,14 @@ namespace ValleLio
         /// Asymetric key encrypt key, eg: used to encrypt symetric key
         /// </summary>
         /// <param name="inputSymetricKey">input data to be encrypted</param>
-        /// <param name="encyptedKey">encyrpted data</param>
+        /// <param name="encryptedKey">encyrpted data</param>
         /// <param name="msg">message containg the reason of failure</param>
         /// <returns>-1 if failed, 0 for success</returns>
-        public int asymetricEncryptKey(byte[] inputSymetricKey, out byte[] encyptedKey, out string msg)
+        public int asymetricEncryptKey(byte[] inputSymetricKey, out byte[] encryptedKey, out string msg)
         {
-            encyptedKey = null;
+            encryptedKey = null;
             msg = string.Empty;
-            return AsymAlgo.encrypt(inputSymetricKey, out encyptedKey, out msg);
+            return AsymAlgo.encrypt(inputSymetricKey, out encryptedKey, out msg);
         }      
 
         /// <summary>

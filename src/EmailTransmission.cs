@@ -125,7 +125,7 @@ namespace ValleLio
         /// Returns 0 only when the mail was sent and both the source and the encrypted copy were
         /// deleted. Any other outcome returns -1 with a reason in msg.
         /// </summary>
-        private int sendSingleFileViaEmail(String filePath, int fileType, String orignalFileHash, Byte[] key, Byte[] encryptedKey, String randomKeyForFileName, out String msg)
+        private int sendSingleFileViaEmail(String filePath, int fileType, String originalFileHash, Byte[] key, Byte[] encryptedKey, String randomKeyForFileName, out String msg)
         {
             _ErrorHandler.traceDebugLog("Inside sendSingleFileViaEmail()");
             msg = "";
@@ -161,8 +161,8 @@ namespace ValleLio
                 return -1;
             }
             //6. calculate hash on new file name and find its hash
-            String encyptedFileHash = _Utility.calculateFileHash(newFilePath);
-            if (encyptedFileHash == null || encyptedFileHash.Length == 0)
+            String encryptedFileHash = _Utility.calculateFileHash(newFilePath);
+            if (encryptedFileHash == null || encryptedFileHash.Length == 0)
             {
                 _ErrorHandler.traceInfoLog(Path.GetFileName(newFilePath) + ": Failed. Error in creating hash.");
                 _ErrorHandler.traceDebugLog("Failed to calculate hash. File path: " + newFilePath);
@@ -176,7 +176,7 @@ namespace ValleLio
 
             // The subject is a list of "Name:value" pairs separated by spaces. The same text is
             // also used as the body.
-            subject = "FileName:" + base64encodedSubject + " CustomerCode:" + _Config.getCustomerCode() + " CustomerLocationCode:" + _Config.getLocationCode() + " FileType:" + fileType + " fileHash1:" + orignalFileHash + " fileHash2:" + encyptedFileHash + " Key:" + Convert.ToBase64String(encryptedKey) + " AlgoId:" + (short)Utility.ALGOID.AES256;
+            subject = "FileName:" + base64encodedSubject + " CustomerCode:" + _Config.getCustomerCode() + " CustomerLocationCode:" + _Config.getLocationCode() + " FileType:" + fileType + " fileHash1:" + originalFileHash + " fileHash2:" + encryptedFileHash + " Key:" + Convert.ToBase64String(encryptedKey) + " AlgoId:" + (short)Utility.ALGOID.AES256;
             try
             {
                 String[] mailToArray = _Config.getMailTo().Split(';');

@@ -14,7 +14,7 @@ namespace ValleLio
         ErrorHandler _ErrorHandler;
         Utility _Utility;
         
-        private MELNOVOUsageLogWebService.MELNOVOUsageLogWebServiceWse melnovoUsgaeLogWS = null;
+        private MELNOVOUsageLogWebService.MELNOVOUsageLogWebServiceWse melnovoUsageLogWS = null;
         private int _ChunkSize = ChunkSize;
 
         const int ChunkSize = 5242880;
@@ -43,7 +43,7 @@ namespace ValleLio
 
             try
             {
-                melnovoUsgaeLogWS = new MELNOVOUsageLogWebService.MELNOVOUsageLogWebServiceWse();
+                melnovoUsageLogWS = new MELNOVOUsageLogWebService.MELNOVOUsageLogWebServiceWse();
             }
             catch (Exception e)
             {
@@ -79,7 +79,7 @@ namespace ValleLio
             msg = "";
             try
             {
-                melnovoUsgaeLogWS = new MELNOVOUsageLogWebService.MELNOVOUsageLogWebServiceWse();
+                melnovoUsageLogWS = new MELNOVOUsageLogWebService.MELNOVOUsageLogWebServiceWse();
             }
             catch (Exception e)
             {
@@ -152,11 +152,11 @@ namespace ValleLio
 
                 long encryptedFileSize = new FileInfo(fileToBeTransferred).Length;
 
-                melnovoUsgaeLogWS.Url = _Config.getServerUrl();
+                melnovoUsageLogWS.Url = _Config.getServerUrl();
 
-                melnovoUsgaeLogWS.RequireMtom = true;
+                melnovoUsageLogWS.RequireMtom = true;
 
-                melnovoUsgaeLogWS.Timeout = _Config.getTimeOutInterval();
+                melnovoUsageLogWS.Timeout = _Config.getTimeOutInterval();
 
                 using (FileStream fileStream = new FileStream(fileToBeTransferred, FileMode.Open, FileAccess.Read))
                 {
@@ -184,7 +184,7 @@ namespace ValleLio
                                         TrustAllCertificatePolicy.CertValidator
                                       );
 
-                        melnovoUsgaeLogWS.uploadUsageLogFileChunk(compressedEncryptedFileName, _Config.getCustomerCode(),
+                        melnovoUsageLogWS.uploadUsageLogFileChunk(compressedEncryptedFileName, _Config.getCustomerCode(),
                                                  _Config.getLocationCode(), fileChunk, offset, fileType);
                         offset += bytesRead;
 
@@ -211,7 +211,7 @@ namespace ValleLio
                     return -1;
                 }
 
-                string checkHashStatus = melnovoUsgaeLogWS.checkFileHash(compressedEncryptedFileName,
+                string checkHashStatus = melnovoUsageLogWS.checkFileHash(compressedEncryptedFileName,
                                                 _Config.getCustomerCode(), _Config.getLocationCode(),
                                                 hashForActualUsageLogFile, hashForEncryptedFile, encryptedKey,
                                                 CompressedEncryptedFileFormat,
@@ -294,10 +294,10 @@ namespace ValleLio
             }
 
             byte[] firstTwoBytesFileName;
-            byte[] encyptedTwoFileNameBytes;
+            byte[] encryptedTwoFileNameBytes;
             string randomKeyForFileName = null;
 
-            if (_Utility.generateRandomKey(out firstTwoBytesFileName, out encyptedTwoFileNameBytes, 2, out msg) != 0)
+            if (_Utility.generateRandomKey(out firstTwoBytesFileName, out encryptedTwoFileNameBytes, 2, out msg) != 0)
             {
                 _ErrorHandler.traceInfoLog(msg);
                 return;
@@ -432,11 +432,11 @@ namespace ValleLio
             }
         
             byte[] firstTwoBytesFileName = null;
-            byte[] encyptedTwoFileNameBytes = null;
+            byte[] encryptedTwoFileNameBytes = null;
             string randomKeyForFileName = null;
 
             if (returnStatus == 0 &&
-                _Utility.generateRandomKey(out firstTwoBytesFileName, out encyptedTwoFileNameBytes, 2, out msg) != 0)
+                _Utility.generateRandomKey(out firstTwoBytesFileName, out encryptedTwoFileNameBytes, 2, out msg) != 0)
             {
                 _ErrorHandler.traceInfoLog(msg);
                 returnStatus = -1;

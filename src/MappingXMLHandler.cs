@@ -342,9 +342,9 @@ namespace ValleLio
 
                                 doc.AppendChild(xmlNodeRootMap);
                                 XmlNode xmlNodeMapRecordElem = doc.CreateElement("mapRecord");
-                                XmlAttribute xmlAttributeOrignalXmlMapRecordTag = doc.CreateAttribute("Original");
-                                xmlAttributeOrignalXmlMapRecordTag.Value = mapRecordElement.Attributes["Original"].Value;
-                                xmlNodeMapRecordElem.Attributes.Append(xmlAttributeOrignalXmlMapRecordTag);
+                                XmlAttribute xmlAttributeOriginalXmlMapRecordTag = doc.CreateAttribute("Original");
+                                xmlAttributeOriginalXmlMapRecordTag.Value = mapRecordElement.Attributes["Original"].Value;
+                                xmlNodeMapRecordElem.Attributes.Append(xmlAttributeOriginalXmlMapRecordTag);
                                 XmlAttribute xmlAttributeAnonymousXmlMapRecordTag = doc.CreateAttribute("Anonymous");
                                 xmlAttributeAnonymousXmlMapRecordTag.Value = mapRecordElement.Attributes["Anonymous"].Value;
                                 xmlNodeMapRecordElem.Attributes.Append(xmlAttributeAnonymousXmlMapRecordTag);
