@@ -232,31 +232,31 @@ namespace ValleLio
                 FileInfo fileInfo = new FileInfo(filePath);
                 string fileName = Path.GetFileName(filePath);
 
-                bool scanFile = true;
+                bool splitFile = true;
 
-                long mailAttachmentThrsldSz = _Config.getMailAttachmentSizeInBytes();
-                if (fileInfo.Length <= mailAttachmentThrsldSz)
+                long mailAttachmentThresholdSize = _Config.getMailAttachmentSizeInBytes();
+                if (fileInfo.Length <= mailAttachmentThresholdSize)
                 {
-                    scanFile = false;
+                    splitFile = false;
                 }
 
-                if (!scanFile)
+                if (!splitFile)
                 {
                     newListOfMapFiles.Add(filePath);
                     continue;
                 }
 
                 // The file size is greater than the specified one, so need to brake it.
-                bool allZeroSized = false;
+                bool mapRecordAdded = false;
                                
                 // This calculates number of splits that I should create
-                long numOfFiles = fileInfo.Length / mailAttachmentThrsldSz;
+                long numOfFiles = fileInfo.Length / mailAttachmentThresholdSize;
                 long processedOrFixedLines = 0;
                 long fixedSize = 0;
 
                 long newSize = 0;
 
-                if ((fileInfo.Length % mailAttachmentThrsldSz) != 0)
+                if ((fileInfo.Length % mailAttachmentThresholdSize) != 0)
                 {
                     numOfFiles++;
                 }
@@ -280,7 +280,7 @@ namespace ValleLio
                    
                     try
                     {
-                        allZeroSized = false;
+                        mapRecordAdded = false;
                         if (numOfFiles == counter)
                         {
                             linesToScanInOneFile = totalLines - counter * linesToScanInOneFile;
@@ -318,24 +318,23 @@ namespace ValleLio
                             mapRecordString = reader.ReadLine();
 
                             string[] items = mapRecordString.Split(' ');
-                            int lineNum = 0;
+                            int itemIndex = 0;
 
-                            for (lineNum = 0; lineNum < items.Length - 1; lineNum++)
+                            for (itemIndex = 0; itemIndex < items.Length - 1; itemIndex++)
                             {
-                                if (!(items[lineNum].Equals("")))
+                                if (!(items[itemIndex].Equals("")))
                                 {
                                     break;
                                 }
                             }
 
-                            if (items[lineNum].Equals("<mapRecord") || items[lineNum].Equals("\t<mapRecord") || items[lineNum].Equals("/t<mapRecord"))
+                            if (items[itemIndex].Equals("<mapRecord") || items[itemIndex].Equals("\t<mapRecord") || items[itemIndex].Equals("/t<mapRecord"))
                             {
                                 /* AGAIN WRAPPING THE STRING INTO XMLDOCUMENT */
 
-                                string mapRecordXmlNodeString = mapRecordString;
                                 XmlDocument mapRecordDoc = new XmlDocument();
                                 mapRecordDoc.XmlResolver = null;
-                                mapRecordDoc.LoadXml(mapRecordXmlNodeString);
+                                mapRecordDoc.LoadXml(mapRecordString);
                                 XmlNode mapRecordElement = mapRecordDoc.DocumentElement;
 
 
@@ -349,12 +348,12 @@ namespace ValleLio
                                 xmlAttributeAnonymousXmlMapRecordTag.Value = mapRecordElement.Attributes["Anonymous"].Value;
                                 xmlNodeMapRecordElem.Attributes.Append(xmlAttributeAnonymousXmlMapRecordTag);
                                 xmlNodeRootMap.AppendChild(xmlNodeMapRecordElem);
-                                // this is to just check that not all zeros should come
-                                allZeroSized = true;
+                                // this part holds at least one map record
+                                mapRecordAdded = true;
                             }
                         }
 
-                        if (!allZeroSized)
+                        if (!mapRecordAdded)
                         {
                             if (reader != null)
                             {
@@ -364,9 +363,8 @@ namespace ValleLio
                             break;
                         }
 
-                        string outputPath = null;
                         /* ACCESSING FILE FOR WRITING */
-                        outputPath = _Config.getSpoolDirectory() + "\\" + newFileName;
+                        string outputPath = _Config.getSpoolDirectory() + "\\" + newFileName;
                         XmlTextWriter xmlWriter = new XmlTextWriter(outputPath, null);
 
                         xmlWriter.Formatting = Formatting.Indented;
@@ -380,7 +378,7 @@ namespace ValleLio
                         fixedSize = fixedSize + newFileInfo.Length;
 
                         /* THIS IS DONE TO FIX SIZE OF FILE TO LESS THAN THRESHOLD */
-                        if(newFileInfo.Length > mailAttachmentThrsldSz)
+                        if(newFileInfo.Length > mailAttachmentThresholdSize)
                         {
                             newListOfMapFiles.Remove(outputPath);  // remove from List
                             numOfFiles = numOfFiles + 1;
