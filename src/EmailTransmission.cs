@@ -47,8 +47,8 @@ namespace ValleLio
             if (listOfFilesToTransfer.listOfMappingXMLFiles.Count() != 0)
             {
                 List<String> filesAfterBreakup = new List<string>();
-                MappingXMLHandler MappingXMLHandler = new MappingXMLHandler();
-                ret = MappingXMLHandler.breakUpMapFile(listOfFilesToTransfer.listOfMappingXMLFiles, ref filesAfterBreakup);
+                MappingXMLHandler mappingXMLHandler = new MappingXMLHandler();
+                ret = mappingXMLHandler.breakUpMapFile(listOfFilesToTransfer.listOfMappingXMLFiles, ref filesAfterBreakup);
                 // If the split fails, mapping files are skipped for this run, but usage logs are
                 // still sent below.
                 if (ret != 0)
@@ -140,7 +140,7 @@ namespace ValleLio
             // The encrypted copy sits in the same folder as the source, prefixed "enc" plus the
             // random key and "___". For example, "a.log" becomes "enc" + key + "___a.log".
             eFileName = "enc" + randomKeyForFileName + "___" + Path.GetFileName(filePath);
-            //4. create a new file name
+            // create a new file name
             newFilePath = Path.GetDirectoryName(filePath) + "\\" + eFileName;
 
             //    Check file exits or not.
@@ -160,7 +160,7 @@ namespace ValleLio
                 _ErrorHandler.traceInfoLog(msg);
                 return -1;
             }
-            //6. calculate hash on new file name and find its hash
+            // calculate hash on new file name and find its hash
             String encryptedFileHash = _Utility.calculateFileHash(newFilePath);
             if (encryptedFileHash == null || encryptedFileHash.Length == 0)
             {
@@ -189,10 +189,10 @@ namespace ValleLio
 
                 if (_Config.getMailCC() != null && _Config.getMailCC().Length != 0)
                 {
-                    String[] mailToArray2 = _Config.getMailCC().Split(';');
+                    String[] mailCCArray = _Config.getMailCC().Split(';');
                     // The CC list follows the same rule: the part after the last ';' is not added.
-                    for (int i = 0; i < mailToArray2.Length - 1; i++)
-                        emailmessage.CC.Add(mailToArray2[i]);
+                    for (int i = 0; i < mailCCArray.Length - 1; i++)
+                        emailmessage.CC.Add(mailCCArray[i]);
                 }
 
                 emailmessage.Subject = subject;
@@ -200,9 +200,9 @@ namespace ValleLio
                 emailmessage.Body = subject;
                 emailmessage.BodyEncoding = System.Text.Encoding.UTF8;
                 emailmessage.IsBodyHtml = false;
-                System.Net.Mail.Attachment Data = new System.Net.Mail.Attachment(newFilePath);
-                Data.ContentDisposition.DispositionType = "attachment;";
-                emailmessage.Attachments.Add(Data);
+                System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment(newFilePath);
+                attachment.ContentDisposition.DispositionType = "attachment;";
+                emailmessage.Attachments.Add(attachment);
 
 
 
