@@ -143,30 +143,29 @@ namespace ValleLio
                         System.Environment.Exit(0);
                     }
 
-                    StringBuilder temp = new StringBuilder(10);
-                    GetPrivateProfileString("Debug", "DebugLogFileMaxSize", null, temp, 10, _ConfigFile);
-                    if (temp.Length == 0)
+                    StringBuilder maxSizeValue = new StringBuilder(10);
+                    GetPrivateProfileString("Debug", "DebugLogFileMaxSize", null, maxSizeValue, 10, _ConfigFile);
+                    if (maxSizeValue.Length == 0)
                     {
                         _DebugLogFileMaxSize = "10MB";
                     }
                     else
                     {
-                        String patternTriger = "";
                         // Case-insensitive, a number followed by KB, MB or GB, for example "10MB"
                         // or "512kb". An empty value falls back to 10MB.
-                        patternTriger = @"^([0-9]*)+(KB|MB|GB)$";
-                        Match matchTriger = Regex.Match(temp.ToString(), patternTriger, RegexOptions.IgnoreCase);
-                        if (!matchTriger.Success)
+                        String sizePattern = @"^([0-9]*)+(KB|MB|GB)$";
+                        Match sizeMatch = Regex.Match(maxSizeValue.ToString(), sizePattern, RegexOptions.IgnoreCase);
+                        if (!sizeMatch.Success)
                         {
                             Console.WriteLine("DebugLogFileMaxSize is invalid. Specify correct value.");
                             System.Environment.Exit(0);
                         }
-                        _DebugLogFileMaxSize = temp.ToString();
+                        _DebugLogFileMaxSize = maxSizeValue.ToString();
                     }
 
-                    StringBuilder temp2 = new StringBuilder(10);
-                    GetPrivateProfileString("Debug", "DebugLogFileMaxCount", null, temp2, 10, _ConfigFile);
-                    if (temp2.Length == 0)
+                    StringBuilder maxCountValue = new StringBuilder(10);
+                    GetPrivateProfileString("Debug", "DebugLogFileMaxCount", null, maxCountValue, 10, _ConfigFile);
+                    if (maxCountValue.Length == 0)
                     {
                         _DebugLogFileMaxCount = 1;
                     }
@@ -175,7 +174,7 @@ namespace ValleLio
                         try
                         {
                             // A negative or non-numeric count becomes 1. Zero is kept as given.
-                            _DebugLogFileMaxCount = int.Parse(temp2.ToString());
+                            _DebugLogFileMaxCount = int.Parse(maxCountValue.ToString());
                             if (_DebugLogFileMaxCount < 0)
                             {
                                 _DebugLogFileMaxCount = 1;
@@ -193,13 +192,13 @@ namespace ValleLio
                     _RunningInVerbose = true;
                 }
 
-                StringBuilder temp3 = new StringBuilder();
-                GetPrivateProfileString("Debug", "Trace", null, temp3, 10, _ConfigFile);
-                if (temp3.ToString().Length > 0)
+                StringBuilder traceValue = new StringBuilder();
+                GetPrivateProfileString("Debug", "Trace", null, traceValue, 10, _ConfigFile);
+                if (traceValue.ToString().Length > 0)
                 {
                     // Only the exact text "1" turns tracing on. Any other value, or none, leaves
                     // it off.
-                    if (temp3.ToString().Equals("1"))
+                    if (traceValue.ToString().Equals("1"))
                     {
                         _IsTraceOn = true;
                     }
@@ -256,7 +255,7 @@ namespace ValleLio
                 string logFileSizeSwitch = "";
                 // A switch starts at a '-' outside quotes, so a quoted path may hold '-'.
                 string[] switches = Regex.Split(LSERVOPTS_MELNOVO, "-(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
-                bool switchSet1 = false, switchSet2 = false;
+                bool usageLogSwitchSet = false, sizeSwitchSet = false;
                 for (int i = 0; i < switches.Length; i++)
                 {
                     switches[i] = switches[i].Trim();
@@ -269,7 +268,7 @@ namespace ValleLio
                             // when a quote follows it in the switch.
                             _UsageLogFile = splitString[j + 1].Trim();
                             _UsageLogDirectory = Path.GetDirectoryName(_UsageLogFile);
-                            switchSet1 = true;
+                            usageLogSwitchSet = true;
                             break;
                         }
                     }
@@ -279,12 +278,12 @@ namespace ValleLio
                     if (splitString.Length == 2 && splitString[0].Equals("z"))
                     {
                         logFileSizeSwitch = splitString[1];
-                        switchSet2 = true;
+                        sizeSwitchSet = true;
                     }
                     // Scanning stops once both switches are found. Later duplicates are ignored.
-                    if (switchSet1)
+                    if (usageLogSwitchSet)
                     {
-                        if (switchSet2)
+                        if (sizeSwitchSet)
                         {
                             break;
                         }
@@ -396,8 +395,7 @@ namespace ValleLio
             UInt32 retVal = GetPrivateProfileString("Customer Information", "CustomerCode", null, _CustomerCode, 256, _ConfigFile);
             // The stored code is the trimmed value, so surrounding spaces neither count toward the
             // 32-character limit nor fail the whitespace check.
-            StringBuilder temp = new StringBuilder(_CustomerCode.ToString().Trim());
-            _CustomerCode = temp;
+            _CustomerCode = new StringBuilder(_CustomerCode.ToString().Trim());
             if (retVal == 0)
             {
                 _ErrorHandler.traceErrorLog("CustomerCode missing. Specify correct value");
@@ -527,21 +525,21 @@ namespace ValleLio
         int readTransmissionSettings()
         {
             string pattern = "";
-            StringBuilder temp = new StringBuilder(5);
+            StringBuilder transferModeValue = new StringBuilder(5);
             // The 5-character buffer is enough because only 1-character values pass the length
             // check below.
-            UInt32 retVal = GetPrivateProfileString("Transmission", "UsageTransferMode", null, temp, 5, _ConfigFile);
+            UInt32 retVal = GetPrivateProfileString("Transmission", "UsageTransferMode", null, transferModeValue, 5, _ConfigFile);
             if (retVal == 0)
             {
                 _ErrorHandler.traceErrorLog("UsageTransferMode cannot be blank. Specify 0, 1 or 2.");
                 _ErrorHandler.traceDebugLog("Exiting readConfigurationSettings() - FAIL");
                 return -1;
             }
-            if (temp.ToString().Length == 1)
+            if (transferModeValue.ToString().Length == 1)
             {
                 // A character class, so any single 0, 1, 2 or ',' matches.
                 pattern = @"[0,1,2]";
-                Match match = Regex.Match(temp.ToString().Trim(), pattern, RegexOptions.IgnoreCase);
+                Match match = Regex.Match(transferModeValue.ToString().Trim(), pattern, RegexOptions.IgnoreCase);
                 if (!match.Success)
                 {
                     _ErrorHandler.traceErrorLog("UsageTransferMode cannot be blank. Specify 0, 1 or 2.");
@@ -557,7 +555,7 @@ namespace ValleLio
             }
             try
             {
-                _TransmissionMode = System.Convert.ToInt32(temp.ToString(), 10);
+                _TransmissionMode = System.Convert.ToInt32(transferModeValue.ToString(), 10);
             }
             catch (Exception e)
             {
@@ -781,8 +779,8 @@ namespace ValleLio
             // still be valid.
             if (_MailCC.ToString().Length > 0)
             {
-                string mailToString = _MailCC.ToString();
-                string[] mailCCArray = mailToString.Split(';');
+                string mailCCString = _MailCC.ToString();
+                string[] mailCCArray = mailCCString.Split(';');
                 String mailCC = null;
                 for (int i = 0; i < mailCCArray.Length && !mailCCArray[i].Equals(""); i++)
                 {
