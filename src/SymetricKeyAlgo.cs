@@ -51,12 +51,12 @@ namespace ValleLio
                     myAes.IV = new byte[] { 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32 };
 
                     var encryptor = myAes.CreateEncryptor(myAes.Key, myAes.IV);
-                    var scriptContent = new MemoryStream();
-                    var cryptoStream = new CryptoStream(scriptContent, encryptor, CryptoStreamMode.Write);
+                    var outputStream = new MemoryStream();
+                    var cryptoStream = new CryptoStream(outputStream, encryptor, CryptoStreamMode.Write);
                     cryptoStream.Write(inputData, 0, inputData.Length);
                     cryptoStream.FlushFinalBlock();
                     cryptoStream.Dispose();
-                    outputData = scriptContent.ToArray();
+                    outputData = outputStream.ToArray();
                 }
             }
             catch (CryptographicException ex)
@@ -104,13 +104,13 @@ namespace ValleLio
 
                     myAes.IV = new byte[] { 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32, 32 };
 
-                    var encryptor = myAes.CreateDecryptor(myAes.Key, myAes.IV);
-                    var scriptContent = new MemoryStream();
-                    var cryptoStream = new CryptoStream(scriptContent, encryptor, CryptoStreamMode.Write);
+                    var decryptor = myAes.CreateDecryptor(myAes.Key, myAes.IV);
+                    var outputStream = new MemoryStream();
+                    var cryptoStream = new CryptoStream(outputStream, decryptor, CryptoStreamMode.Write);
                     cryptoStream.Write(inputData, 0, inputData.Length);
                     cryptoStream.FlushFinalBlock();
                     cryptoStream.Dispose();
-                    outputData = scriptContent.ToArray();
+                    outputData = outputStream.ToArray();
                 }
             }
             catch (CryptographicException ex)
