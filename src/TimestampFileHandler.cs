@@ -31,7 +31,7 @@ namespace ValleLio
                 int randomDigitsIndex = 0;
 
                 /* TYPE == 0 IS SERVER TIMESTAMPFILE */
-                if (type == 0)
+                if (type == (int)Utility.FILEDIRECTION.USAGEARCHIVELOG)
                 {
                     nameTokenLength = 3;
                     idIndex = 0;

@@ -69,7 +69,7 @@ namespace ValleLio
 
                 string usageLogFileName = _Config.getUsageLogFile();  
 
-                string mapTempAllowed = _Config.getAllowMapFileTransmission().ToLower();
+                string mapFileTransmissionAllowed = _Config.getAllowMapFileTransmission().ToLower();
 
                 // Getting list of files which are not directories
                 string[] files = Directory.GetFiles(workingDirectory);
@@ -91,7 +91,7 @@ namespace ValleLio
                     }
 
                     // Check if to add in mapping XML file or not
-                    if (mapTempAllowed.Equals("true"))
+                    if (mapFileTransmissionAllowed.Equals("true"))
                     {
                         MappingXMLHandler mappingXMLHandler = new MappingXMLHandler();
                         if (mappingXMLHandler.isValidMappingXML(filePath))
