@@ -94,10 +94,10 @@ namespace ValleLio
         /// </summary>
         /// <param name="filePath">input file path to be encrypted</param>
         /// <param name="outFilePath">output path of the encypted file</param>
-        /// <param name="randomNumber">key to be used for encryption</param>
+        /// <param name="key">key to be used for encryption</param>
         /// <param name="msg">message containg the reason of failure</param>
         /// <returns>-1 if failed, 0 for success</returns>
-        public int compressAndSymetricEncryptFile(string filePath, byte[] randomNumber, string outFilePath, out string msg)
+        public int compressAndSymetricEncryptFile(string filePath, byte[] key, string outFilePath, out string msg)
         {
             msg = string.Empty;
             byte[] rawFileContents = null;
@@ -127,7 +127,7 @@ namespace ValleLio
             }
 
             //encrypt the file
-            if (0 != SymAlgo.encrypt(randomNumber, zippedFileContents, out encryptedFileContents, out msg))
+            if (0 != SymAlgo.encrypt(key, zippedFileContents, out encryptedFileContents, out msg))
             {
                 return -1;
             }

@@ -35,12 +35,12 @@ namespace ValleLio
             outputData = null;
             msg = "";
 
-            MemoryStream inputMemoryStream = null;
+            MemoryStream outputMemoryStream = null;
             GZipStream decompressStream = null;
 
             try
             {
-                inputMemoryStream = new MemoryStream();
+                outputMemoryStream = new MemoryStream();
                 decompressStream = new GZipStream(new MemoryStream(inputData), CompressionMode.Decompress);
                 byte[] decompressBuffer = new byte[inputData.Length];
 
@@ -52,15 +52,15 @@ namespace ValleLio
                         break;
                     }
 
-                    inputMemoryStream.Write(decompressBuffer, 0, readBytes);
+                    outputMemoryStream.Write(decompressBuffer, 0, readBytes);
                 }
 
-                if (inputMemoryStream.Length == 0)
+                if (outputMemoryStream.Length == 0)
                 {
                     throw new Exception("Cannot read from GZipStream.");
                 }
 
-                outputData = inputMemoryStream.ToArray();
+                outputData = outputMemoryStream.ToArray();
                 return 0;
             }
             catch (Exception e)
@@ -75,9 +75,9 @@ namespace ValleLio
                     decompressStream.Dispose();
                 }
                 
-                if (inputMemoryStream != null)
+                if (outputMemoryStream != null)
                 {
-                    inputMemoryStream.Dispose();
+                    outputMemoryStream.Dispose();
                 }
             }
         }

@@ -280,7 +280,7 @@ namespace ValleLio
             }
             
             string dummyFile = Path.GetDirectoryName(Path.GetTempPath()) + @"\Dummy.txt";
-            string methodToFail = "Email: ";
+            string testResult = "Email: ";
 
             string msg = "";
 
@@ -339,14 +339,14 @@ namespace ValleLio
                 if (emailTransmission.transmitDummyFileUsingEmail(dummyFile, key, encryptedKey, randomKeyForFileName,
                                                                  out msg) != 0)
                 {
-                    methodToFail = methodToFail + "Failed. " + msg;
-                    _ErrorHandler.traceErrorLog(methodToFail);
+                    testResult = testResult + "Failed. " + msg;
+                    _ErrorHandler.traceErrorLog(testResult);
                     _ErrorHandler.traceDebugLog("Unable transmit dummy file via Email");
                 }
                 else
                 {
-                    methodToFail = methodToFail + "Success. ";
-                    _ErrorHandler.traceErrorLog(methodToFail);
+                    testResult = testResult + "Success. ";
+                    _ErrorHandler.traceErrorLog(testResult);
                     _ErrorHandler.traceDebugLog("Transmit dummy file via Emaile success");
                 }
             }
@@ -368,7 +368,7 @@ namespace ValleLio
                     writer.Close();
                 }
 
-                methodToFail = "Web Service: ";
+                testResult = "Web Service: ";
                 msg = "";
                 _ErrorHandler.traceDebugLog("Transmitting dummy file via Web Service");
 
@@ -379,22 +379,22 @@ namespace ValleLio
                     if (webServiceTransmission.transmitDummyFileViaWebService(dummyFile, key, encryptedKey,
                                                                              randomKeyForFileName, out msg) != 0)
                     {
-                        methodToFail = methodToFail + "Failed. " + msg;
-                        _ErrorHandler.traceErrorLog(methodToFail);
+                        testResult = testResult + "Failed. " + msg;
+                        _ErrorHandler.traceErrorLog(testResult);
                         _ErrorHandler.traceDebugLog("Unable transmitt dummy file via Web Service");
                     }
                     else
                     {
-                        methodToFail = methodToFail + "Success. ";
-                        _ErrorHandler.traceErrorLog(methodToFail);
+                        testResult = testResult + "Success. ";
+                        _ErrorHandler.traceErrorLog(testResult);
                         _ErrorHandler.traceDebugLog("Transmit dummy file via Web Service success");
                     }
                 }
                 catch (FileNotFoundException e)
                 {
-                    methodToFail = methodToFail + "Failed. Microsoft WSE 3.0 component is missing." +
+                    testResult = testResult + "Failed. Microsoft WSE 3.0 component is missing." +
                         "Install Microsoft WSE 3.0 to use WebService mode.";
-                    _ErrorHandler.traceErrorLog(methodToFail);
+                    _ErrorHandler.traceErrorLog(testResult);
                     _ErrorHandler.traceExceptionLog(e);
                     _ErrorHandler.traceDebugLog("Unable transmit dummy file via Web Service");
                 }
