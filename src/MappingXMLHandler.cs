@@ -288,12 +288,6 @@ namespace ValleLio
 
                         if (linesToScanInOneFile == 0)
                         {
-                            if (reader != null)
-                            {
-                                reader.Close();
-                                reader = null;
-                            }
-
                             break;
                         }
 
@@ -355,11 +349,6 @@ namespace ValleLio
 
                         if (!mapRecordAdded)
                         {
-                            if (reader != null)
-                            {
-                                reader.Close();
-                            }
-
                             break;
                         }
 
@@ -414,14 +403,11 @@ namespace ValleLio
                     catch (Exception ex)
                     {
                         _ErrorHandler.traceExceptionLog(ex);
-                        if (reader != null)
-                        {
-                            reader.Close();
-                        }
                         break;
                     }
                 }
 
+                // Every exit from the loop above comes here, so the reader is closed once.
                 if (reader != null)
                 {
                     reader.Close();
